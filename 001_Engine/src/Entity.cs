@@ -1,0 +1,13 @@
+using Microsoft.Xna.Framework;
+
+namespace Engine
+{
+    public abstract class Entity
+    {
+        public abstract Vector2 Position { get; set; }
+        public Rectangle Dimensions { get; protected set; }
+
+        // Sizes in normalized units
+        public Vector2 NormalizedSize { get { return new Vector2(Dimensions.Width * Globals.toMeterRatio, Dimensions.Height * Globals.toMeterRatio); } }
+    }
+}
