@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace Engine
 {
@@ -8,6 +9,9 @@ namespace Engine
         public Rectangle Dimensions { get; protected set; }
 
         // Sizes in normalized units
+        public virtual void Update(GameTime time) { }
+        public virtual void Draw(SpriteBatch batcher) { }
+
         public Vector2 NormalizedSize { get { return new Vector2(Dimensions.Width * Globals.toMeterRatio, Dimensions.Height * Globals.toMeterRatio); } }
     }
 }

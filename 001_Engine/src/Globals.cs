@@ -21,5 +21,7 @@ namespace Engine
         public static GameApp App;
         public static SoundManager Sound;
         public static Save Save;
+        public const float toMeterRatio = Constants.InvPixelsPerMeter;
+        public const float PhysicsToPixelRatio = Constants.PixelsPerMeter;
     }
 }

@@ -300,7 +300,7 @@ namespace Engine
             comp.Entity = entity;            
         }
 
-        public PhysicsComponent createRectangleComponent(float width, float height, Vector2 pos, float friction, bool dynamic)
+        public PhysicsComponent createRectangleComponent(float width, float height, Vector2 pos, float friction, bool dynamic = false)
         {            
             var body = BodyFactory.CreateRectangle(_world, width, height, 5f, pos);
             body.BodyType = dynamic ? BodyType.Dynamic : BodyType.Static;

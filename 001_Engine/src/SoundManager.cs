@@ -32,7 +32,7 @@ namespace Engine
             _soundEffects.Add(sound);
         }
 
-        public void PlaySound(string sound_ref, float vol, float pan)
+        public void PlaySound(string sound_ref, float vol, float pan = 0f)
         {            
             // look for sound
             sound_ref = sound_ref.ToLower();
@@ -79,7 +79,9 @@ namespace Engine
         public void PlayMusic(string music_ref)
         {
             // look for sound            
-            var song = _songs.Find(x => x.Name.ToLower() == music_ref.ToLower());
+            // A song is named after its bare file name, so a path such as "Sounds\razzle_music" is
+            // matched by its last part.
+            var song = _songs.Find(x => x.Name.ToLower() == music_ref.Split('\\').Last().ToLower());
 
             // if not found
             if (song == null)

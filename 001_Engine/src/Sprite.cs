@@ -52,7 +52,7 @@ namespace Engine
             Texture.Update(gameTime);
         }
 
-        public void Draw(SpriteBatch batcher, Vector2? pos, float? rot)
+        public void Draw(SpriteBatch batcher, Vector2? pos = null, float? rot = null)
         {
             Texture2D tex = Texture.GetTexture();
             Rectangle rect = Texture.GetSourceRect();

@@ -69,7 +69,7 @@ namespace Engine
             IsLooping = true;
         }
 
-        public SpriteTexture(Texture2D tex_in, Rectangle? rect_in)
+        public SpriteTexture(Texture2D tex_in, Rectangle? rect_in = null)
         {
             Animated = false;
 

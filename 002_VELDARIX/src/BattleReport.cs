@@ -183,7 +183,7 @@ namespace VELDARIX
                 return;
             }
 
-            if( btn == ButtonEventID.A )
+            if( btn == ButtonEventID.btn_A )
             {
                 Globals.Sound.PlaySound( "click", 0.5f, 0 );
                 switch( _cursor.CurrentSelection.Name )

@@ -272,7 +272,7 @@ namespace VELDARIX
             {
                 if (p.IsSelected)
                 {
-                    // Selected pointers are frozen in place, and R_XButton while disabled is the
+                    // Selected pointers are frozen in place, and B while disabled is the
                     // only way to unselect.
                     p.Enabled = false;
                 }
@@ -317,11 +317,11 @@ namespace VELDARIX
 
             // if this player isn't 0, return.
             if (player != 0) { return; }
-            if (btn == ButtonEventID.L_XButton)
+            if (btn == ButtonEventID.btn_A)
             {
                 Globals.ScreenManager.SetScreen("LevelSelect");
             }
-            else if (btn == ButtonEventID.R_XButton)
+            else if (btn == ButtonEventID.btn_B)
             {
                 // Iterates over a copy because _slotFilled is modified inside the loop.
                 foreach (KeyValuePair<Common.PlayerTypes, bool> kvp in new Dictionary<Common.PlayerTypes, bool>(_slotFilled))
@@ -385,7 +385,7 @@ namespace VELDARIX
             {
                 // Movement sounds play only when the pointer actually moved, so pressing against
                 // an edge stays silent.
-                if (btn == ButtonEventID.Right)
+                if (btn == ButtonEventID.btn_Right)
                 {
                     // resolves haptic feedback problem for failing to move
                     if (ptr.ToTheRight())
@@ -393,7 +393,7 @@ namespace VELDARIX
                         Globals.Sound.PlaySound("hover");
                     }
                 }
-                else if (btn == ButtonEventID.Left)
+                else if (btn == ButtonEventID.btn_Left)
                 {
                     // resolves haptic feedback problem for failing to move
                     if (ptr.ToTheLeft())
@@ -401,7 +401,7 @@ namespace VELDARIX
                         Globals.Sound.PlaySound("hover");
                     }
                 }
-                else if (btn == ButtonEventID.L_XButton)
+                else if (btn == ButtonEventID.btn_A)
                 {
                     // if the highlighted character is unfilled then we can select them with this pointer
                     if (!this._slotFilled[ptr.HighlightedCharacter])
@@ -414,7 +414,7 @@ namespace VELDARIX
                     }
                     // else the other white arrow already chose that character
                 }
-                else if (btn == ButtonEventID.R_XButton)
+                else if (btn == ButtonEventID.btn_B)
                 {
                     // "unfill" the selected character if its not filled already (and we are pressing B)
                     // if we are player 1 and we press B, we exit the screen to title (can't unselect other than this)
@@ -435,7 +435,7 @@ namespace VELDARIX
                 }
             }
             // if we aren't enabled, and we have hit an already filled slot -> unselect it.
-            if (!ptr.Enabled && (ptr.IsSelected) && (btn == ButtonEventID.R_XButton))
+            if (!ptr.Enabled && (ptr.IsSelected) && (btn == ButtonEventID.btn_B))
             {
                 ptr.Enabled = true;
                 ptr.IsSelected = false;

@@ -5,6 +5,7 @@ namespace VELDARIX
     /// </summary>
     public static class ColFlags
     {
+        public static int cf_None = 0;
         public static int cf_Platforms = 2;
         public static int cf_Monsters = 4;
         public static int cf_Players = 8;

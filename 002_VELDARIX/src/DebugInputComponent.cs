@@ -6,7 +6,7 @@ using Engine;
 namespace VELDARIX
 {
     /// <summary>
-    /// Toggles physics debug drawing when Select and Start are both held on pad 0.
+    /// Toggles physics debug drawing when A and Start are both held on pad 0.
     /// </summary>
     class DebugInputComponent : InputComponent
     {
@@ -19,9 +19,9 @@ namespace VELDARIX
         {
             // Fires on whichever of the two is pressed second, so the toggle happens once per
             // chord.
-            if (btn == ButtonEventID.bid_Select || btn == ButtonEventID.bid_Start)
+            if (btn == ButtonEventID.btn_A || btn == ButtonEventID.btn_Start)
             {
-                if(_inputSystem.isButtonDown(0, ButtonEventID.bid_Select) && _inputSystem.isButtonDown(0, ButtonEventID.bid_Start))
+                if(_inputSystem.isButtonDown(0, ButtonEventID.btn_A) && _inputSystem.isButtonDown(0, ButtonEventID.btn_Start))
                 {
                     Constants.DebugPhysics = !Constants.DebugPhysics;
                 }

@@ -31,6 +31,7 @@ namespace VELDARIX
             // The screen manager is re-initialised before the Pause screen is added, so the
             // "Pause" screen that SetScreen later looks up is this one.
             Engine.Globals.ScreenManager.Init();
+            Engine.Globals.Input.registerComponent(new DebugInputComponent());
             Engine.Globals.ScreenManager.AddScreen(new Pause(this));
             LoadLevel(Common.CurLevel);
         }

@@ -21,7 +21,7 @@ namespace VELDARIX
             {
                 if(_tex == null)
                 {
-                    _tex = Globals.Content.Load<Texture2D>("textures\\particle");
+                    _tex = Globals.Content.Load<Texture2D>("Textures\\particle");
                 }
                 return _tex;
             }

@@ -199,7 +199,7 @@ namespace VELDARIX
 
             // Zip stops at 4 entries. Only the first four players get Dead reset, input and
             // physics registration, and an HP bar.
-            foreach (var tup in _players.Zip(Enumerable.Range(0, 4),
+            foreach (var tup in Enumerable.Zip(_players, Enumerable.Range(0, 4),
                                             (p, index) => new { p, index }))
             {
                 tup.p.Dead = false;

@@ -125,7 +125,7 @@ namespace VELDARIX
             // player one chooses level
             if( _needLive.IsVisible )
             {
-                if( btn == ButtonEventID.B )
+                if( btn == ButtonEventID.btn_B )
                 {
                     _needLive.IsVisible = false;
                     
@@ -140,7 +140,7 @@ namespace VELDARIX
                 return;
             }
 
-            if( btn == ButtonEventID.A )
+            if( btn == ButtonEventID.btn_A )
             {                
                 if( (Guide.IsTrialMode && _cursor.CurrentSelection.Name == "razzle") ||
                     !Guide.IsTrialMode )
@@ -163,7 +163,7 @@ namespace VELDARIX
                     }
                 }
             }
-            else if( btn == ButtonEventID.B )
+            else if( btn == ButtonEventID.btn_B )
             {
                 Globals.Sound.PlaySound( "click", 0.5f, 0 );
                 Globals.ScreenManager.SetScreen( "characterselect" );

@@ -64,7 +64,7 @@ namespace VELDARIX
             if (!Common.PhysToPlayer.Keys.Contains(idx))
                 return;
 
-            Player p = Common.PhysToPlayer[idx];
+            int p = Common.PhysToPlayer[idx];
 
             // A false result means the event moved the cursor or was not used, so only the hover
             // sound plays.
@@ -74,7 +74,7 @@ namespace VELDARIX
                 return;
             }
 
-            if (btn == ButtonEventID.buttonPressed)
+            if (btn == ButtonEventID.btn_A)
             {
                 Globals.Sound.PlaySound("click", 0.5f);
 

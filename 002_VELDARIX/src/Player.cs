@@ -456,14 +456,14 @@ namespace VELDARIX
             if (!Common.PhysToPlayer.Keys.Contains(idx) || Common.PhysToPlayer[idx] != _player.Index)
                 return;
 
-            if(btn == ButtonEventID.bid_Start)
+            if(btn == ButtonEventID.btn_Start)
             {
                 _player.CurrentLevel.Context.TogglePause();
             }
 
             if (_player.PlayerControl)
             {
-                if (btn == ButtonEventID.bid_Select)
+                if (btn == ButtonEventID.btn_A)
                 {
                     if (!_player.IsJumping)
                         _player.StartJump();
@@ -488,9 +488,9 @@ namespace VELDARIX
             if (phys_idx == -1)
                 return;
 
-            if (_inputSystem.isButtonDown(phys_idx, ButtonEventID.bid_Left))
+            if (_inputSystem.isButtonDown(phys_idx, ButtonEventID.btn_Left))
                 _player.MoveDir = new Vector2(-1, 0);
-            else if (_inputSystem.isButtonDown(phys_idx, ButtonEventID.bid_Right))
+            else if (_inputSystem.isButtonDown(phys_idx, ButtonEventID.btn_Right))
                 _player.MoveDir = new Vector2(1, 0);
             else
                 _player.MoveDir = Vector2.Zero;
@@ -501,7 +501,7 @@ namespace VELDARIX
             if (!Common.PhysToPlayer.Keys.Contains(idx) || Common.PhysToPlayer[idx] != _player.Index)
                 return;
 
-            if (btn == ButtonEventID.bid_Select)
+            if (btn == ButtonEventID.btn_A)
             {
                 _player.JumpInputActive = false;
             }

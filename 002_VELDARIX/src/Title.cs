@@ -43,7 +43,7 @@ namespace VELDARIX
         // save game info.
         public override void onPressed(int idx, Engine.ButtonEventID btn)
         {
-            if (btn == Engine.ButtonEventID.Start)
+            if (btn == Engine.ButtonEventID.btn_Start)
             {
                 // The pad that pressed Start becomes player 0.
                 Common.PhysToPlayer[idx] = 0;

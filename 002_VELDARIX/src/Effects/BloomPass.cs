@@ -112,8 +112,9 @@ namespace VELDARIX.Effects
             _bloomFinalEffect.Parameters["rawSaturation"].SetValue(this.RawSaturation);
             _bloomFinalEffect.Parameters["bloomSaturation"].SetValue(this.BloomSaturation);
             // The final shader combines the blurred bloom (slot 0, drawn by the sprite batch) with
-            // the raw scene from slot 1 using the intensity and saturation values.
-            _graphicsDevice.Textures[1] = _sceneTarget;
+            // the raw scene from slot 1 using the intensity and saturation values. Applying the
+            // effect binds slot 1 from its sceneTexture parameter, so the scene is set there.
+            _bloomFinalEffect.Parameters["sceneTexture"].SetValue(_sceneTarget);
 
             _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, _bloomFinalEffect);
             // Upscales the half-size bloom to the full viewport, so linear filtering smooths it.
