@@ -89,9 +89,11 @@ namespace VELDARIX.Tests
             }
         }
 
+        /// <summary>A press on the focused screen, then one frame, as the game loop delivers it.</summary>
         public static void Press(ButtonEventID btn, int idx = 0)
         {
             Globals.ScreenManager.FocusScreen.onPressed(idx, btn);
+            Run(1 / 60f);
         }
 
         public static string Screen { get { return Globals.ScreenManager.FocusScreen?.Name; } }
