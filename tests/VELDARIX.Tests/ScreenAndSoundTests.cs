@@ -69,6 +69,8 @@ namespace VELDARIX.Tests
             {
                 var level = StartLevel("razzle", Common.PlayerTypes.Razzle);
                 Play(1.9f);
+                DrawFrame();
+                Play(0.1f);
                 var pixels = DrawFrame();
                 var plain = Pixel(pixels, 640, 100);
                 Assert.InRange(plain.R, Background.R - 4, Background.R + 4);
