@@ -15,13 +15,6 @@ namespace VELDARIX.Tests
         readonly GameFixture _game;
         public ConfigAndLevelFileTests(GameFixture game) { _game = game; }
 
-        static void Players(int count)
-        {
-            Common.PlayerToCharacter.Clear();
-            for (int i = 0; i < count; i++)
-                Common.PlayerToCharacter[i] = (Common.PlayerTypes)i;
-        }
-
         [Fact]
         public void Config_sets_the_tunables_with_single_and_multi_player_sections()
         {

@@ -16,13 +16,6 @@ namespace VELDARIX.Tests
         readonly GameFixture _game;
         public EngineRulesTests(GameFixture game) { _game = game; }
 
-        static void Players(int count)
-        {
-            Common.PlayerToCharacter.Clear();
-            for (int i = 0; i < count; i++)
-                Common.PlayerToCharacter[i] = (Common.PlayerTypes)i;
-        }
-
         static GameTime Seconds(float s) { return new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(s)); }
 
         [Fact]

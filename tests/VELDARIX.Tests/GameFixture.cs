@@ -96,6 +96,14 @@ namespace VELDARIX.Tests
             Run(1 / 60f);
         }
 
+        /// <summary>Picks characters for that many players, which is what the player count reads.</summary>
+        public static void Players(int count)
+        {
+            Common.PlayerToCharacter.Clear();
+            for (int i = 0; i < count; i++)
+                Common.PlayerToCharacter[i] = (Common.PlayerTypes)i;
+        }
+
         public static string Screen { get { return Globals.ScreenManager.FocusScreen?.Name; } }
 
         /// <summary>Opens the shell on the given screen, as the game does after a level.</summary>
