@@ -12,18 +12,8 @@ namespace FarseerPhysics
     [Flags]
     public enum DebugViewFlags
     {
-        None = 0,
         Shape = 1,
-        Joint = 2,
-        AABB = 4,
-        Pair = 8,
-        CenterOfMass = 16,
         DebugPanel = 32,
-        ContactPoints = 64,
-        ContactNormals = 128,
-        PolygonPoints = 256,
-        PerformanceGraph = 512,
-        Controllers = 1024
     }
 }
 
