@@ -8,10 +8,10 @@ namespace Engine
         public abstract Vector2 Position { get; set; }
         public Rectangle Dimensions { get; protected set; }
 
-        // Sizes in normalized units
         public virtual void Update(GameTime time) { }
         public virtual void Draw(SpriteBatch batcher) { }
 
+        // Sizes in normalized units
         public Vector2 NormalizedSize { get { return new Vector2(Dimensions.Width * Globals.toMeterRatio, Dimensions.Height * Globals.toMeterRatio); } }
     }
 }

@@ -169,7 +169,9 @@ namespace Engine
                 {
                     foreach (Buttons b in _gamepadMapping.Keys)
                     {
-                        _inputStates[i]._buttonStates[_gamepadMapping[b]] = curGamepadState.IsButtonDown(b);
+                        // A direction is down while any button mapped to it is, so a resting
+                        // thumbstick does not clear a held D-pad direction.
+                        _inputStates[i]._buttonStates[_gamepadMapping[b]] = _gamepadMapping.Any(m => m.Value == _gamepadMapping[b] && curGamepadState.IsButtonDown(m.Key));
 
 
                         if (curGamepadState.IsButtonDown(b))
@@ -192,10 +194,11 @@ namespace Engine
                         }
                     }
                 }
+                // This frame's snapshot becomes the previous state, so a change after it is
+                // compared on the next frame.
+                _prevGamepadState[(PlayerIndex)i] = curGamepadState;
             }
-            // The previous state is read again rather than copied from this frame's snapshots, so
-            // a change between the two reads shows up as neither press nor release.
-            updatePrevState();
+            _prevKeyboardState = curKeyboardState;
 
             // onUpdate runs after every press and release event of this frame, whether or not the
             // component's IsEnabled is set.

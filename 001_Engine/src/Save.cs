@@ -147,9 +147,6 @@ namespace Engine
                         }
                         else
                         {
-                            // The old file is removed first so the new XML is written from the
-                            // start of an empty file.
-                            DeleteExisting();
                             DoSave();
                         }
                     }
@@ -176,11 +173,16 @@ namespace Engine
 
         private void DoSave()
         {
+            // The XML is made in memory before the old file is removed, so a save that fails to
+            // serialize leaves the previous file in place; then it is written to an empty file.
+            MemoryStream xml = new MemoryStream();
+            XmlSerializer saveSerializer = new XmlSerializer(saveDataType);
+
+            saveSerializer.Serialize(xml, saveData);
+            DeleteExisting();
             using (Stream stream = storageContainer.CreateFile(filename))
             {
-                XmlSerializer saveSerializer = new XmlSerializer(saveDataType);
-
-                saveSerializer.Serialize(stream, saveData);
+                xml.WriteTo(stream);
             }
         }
 

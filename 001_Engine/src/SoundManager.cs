@@ -87,7 +87,7 @@ namespace Engine
             if (song == null)
             {
                 // check full path
-                var full_path = "sounds\\" + music_ref;
+                var full_path = "sounds\\" + music_ref.ToLower();
                 song = _songs.Find(x => x.Name.ToLower() == (full_path));
                 if (song == null)
                 {

@@ -328,9 +328,9 @@ namespace VELDARIX
                 {
                     if (kvp.Value)
                     {
-                        // Matches on highlighted character only. This is enough because filled
-                        // characters are unique per pointer.
-                        Pointer p = _pointers.Find(x => x.HighlightedCharacter == kvp.Key);
+                        // Only a selected pointer filled the slot; a left pointer may still sit
+                        // on the same column.
+                        Pointer p = _pointers.Find(x => x.HighlightedCharacter == kvp.Key && x.IsSelected);
                         p.IsSelected = false;
                         p.Enabled = true;
 
@@ -365,12 +365,15 @@ namespace VELDARIX
             if (!(Common.PhysToPlayer.Keys.Contains(idx)) ||
                 ((Common.PhysToPlayer.Keys.Contains(idx)) && (Common.PhysToPlayer[idx] == -1)))
             {
-                // If all four are taken, -1 is stored, and the Find on the following lines returns
-                // null.
+                // If all four are taken, -1 is stored and no pointer is found, so this controller
+                // joins on a later press once a player has left.
                 Common.PhysToPlayer[idx] = this._firstOpenPlayer();
                 int pos = Common.PhysToPlayer[idx];
                 Pointer p = this._pointers.Find(x => x.player == pos); ;
-                p.Enabled = true;
+                if (p != null)
+                {
+                    p.Enabled = true;
+                }
                 return;
             }
 
@@ -445,6 +448,8 @@ namespace VELDARIX
             // Begin the game if all the pointers are either selected or disabled.
             if (this._pointers.All(x => x.IsSelected || (!x.Enabled)))
             {
+                // Picks from an earlier Ready are dropped, so players who left have no entry.
+                Common.PlayerToCharacter.Clear();
                 foreach (Pointer p in this._pointers)
                 {
                     if (p.IsSelected)

@@ -50,6 +50,7 @@ namespace VELDARIX
                 _curPercentWidth = Math.Min( _curPercentWidth - deltaT, percent );
 
             _dest.Width = (int)(_curPercentWidth * _origWidth);
+            _source.Width = _dest.Width;
             _source.X = (int)((1.0f - _curPercentWidth) * _origWidth);
 
             if( percent < 0.3f )

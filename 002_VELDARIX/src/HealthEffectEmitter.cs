@@ -92,9 +92,9 @@ namespace VELDARIX
             // update state timers
             this._stateTimer += dt;
             
-            // The entity is read here before the null check in GIVING, and again for the rectangle
-            // below. A null entity therefore never reaches that branch.
-            Vector2 WP_entity = Utility.WorldToPixelUnits(this._givingEntity.Position,this._device.Viewport);
+            // With a null entity there is no target: GIVING dissipates and the rectangle below is
+            // empty.
+            Vector2 WP_entity = this._givingEntity == null ? Vector2.Zero : Utility.WorldToPixelUnits(this._givingEntity.Position,this._device.Viewport);
 
             if (this._state == State.RISING)
             {
@@ -167,7 +167,7 @@ namespace VELDARIX
             // test if we got "close" and there has been at least some time since
             // we've been hovering (else we get strange behavior w/ multiple particles
             // on the player for some amount of time until its hovering)
-            Rectangle entityRec = new Rectangle((int)WP_entity.X, (int)WP_entity.Y,
+            Rectangle entityRec = this._givingEntity == null ? Rectangle.Empty : new Rectangle((int)WP_entity.X, (int)WP_entity.Y,
                 this._givingEntity.Dimensions.Width, this._givingEntity.Dimensions.Height); 
 
             // The 0.25 s total-age guard stops a hit during the rise from jumping straight to

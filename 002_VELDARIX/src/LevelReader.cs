@@ -57,6 +57,8 @@ namespace VELDARIX
         {
             // get ready for a new level
             Common.MonsterDefs.Clear();
+            Common.FallingHazardDefs.Clear();
+            Common.FallingHazardSpawnTime = -1.0f;
 
 
             // Only leading tabs are stripped, so indented keyword lines still match their
@@ -127,8 +129,8 @@ namespace VELDARIX
                             MonsterDef m = new MonsterDef();
                             m.speed = speed;
                             m.power = Convert.ToInt32(param[3]);
-                            // MonsterDefs is cleared at the start of the constructor, so entries
-                            // come only from this file; FallingHazardDefs is never cleared here.
+                            // MonsterDefs and FallingHazardDefs are cleared at the start of the
+                            // constructor, so entries come only from this file.
                             Common.MonsterDefs[name] = m;
                         }
                         else if (inString.StartsWith("falling_hazard ")) // falling hazard settings

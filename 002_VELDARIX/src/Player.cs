@@ -245,6 +245,10 @@ namespace VELDARIX
             if(hit_sound != null && hit_sound.Length > 0)
                 Globals.Sound.PlaySound(hit_sound);
 
+            // A lethal hit leaves the death animation and its pop alone.
+            if (Dead)
+                return;
+
             //don't bounce if we're already bouncing somewhere else!
             _stunnedTimer.Start();
             _recoveryTimer.Start();

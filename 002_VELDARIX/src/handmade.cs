@@ -135,7 +135,7 @@ namespace VELDARIX
 
         /// <summary>
         /// Scales value by the number of ranks reached past Trainee, e.g. with value 10: elapsed
-        /// 100 is below Journeyman (120), so 10 * 2 = 20; elapsed 480 or more gives 10 * 10 = 100.
+        /// 100 is below Journeyman (120), so 10 * 2 = 20; elapsed 480 or more gives 10 * 9 = 90.
         /// </summary>
         static float GetRankIncrement(float elapsed, float value)
         {
@@ -143,18 +143,18 @@ namespace VELDARIX
             if (elapsed < Ranks[1].threshold)
                 return 0;
 
-            // The first rank whose threshold is above elapsed ends the loop, so rank_idx + 1
-            // equals the index of the rank reached.
+            // The first rank whose threshold is above elapsed ends the loop, so rank_idx is the
+            // index of the rank reached, the number of ranks past Trainee.
             for (var rank_idx = 0; rank_idx < (Ranks.Length - 1); ++rank_idx)
             {
                 if (elapsed < Ranks[rank_idx + 1].threshold)
                 {
-                    return value * (rank_idx + 1);
+                    return value * rank_idx;
                 }
             }
 
             // at last rank
-            return value * Ranks.Length;
+            return value * (Ranks.Length - 1);
         }
 
         /// <summary>

@@ -32,7 +32,8 @@ namespace VELDARIX.Tests
             Assert.Equal(increment, Common.GetDrainDamage(30));
             Assert.True(Common.GetDrainDamage(60) > Common.GetDrainDamage(59));
             Assert.True(Common.GetDrainDamage(200) > Common.GetDrainDamage(100));
-            Assert.Equal(increment + 10 * increment, Common.GetDrainDamage(480));
+            Assert.Equal(increment + 2 * increment, Common.GetDrainDamage(100));   // Rookie and Apprentice reached
+            Assert.Equal(increment + 9 * increment, Common.GetDrainDamage(480));
             Assert.Equal(Common.GetDrainDamage(480), Common.GetDrainDamage(5000));
         }
 
@@ -213,6 +214,16 @@ namespace VELDARIX.Tests
                 var data = (SaveGameData)read;
                 Assert.Equal(42, data.first_highscore);
                 Assert.Equal(7, data.second_highscore);
+
+                // A save that cannot be serialized leaves the previous file as it was.
+                save.StartSave(new Dictionary<string, int>(), typeof(Dictionary<string, int>));
+                save.Update();
+                save.Update();
+                Assert.ThrowsAny<Exception>(() => save.Update());
+                read = null;
+                save.StartRead(obj => read = obj, typeof(SaveGameData));
+                for (int i = 0; i < 3; i++) save.Update();
+                Assert.Equal(42, ((SaveGameData)read).first_highscore);
             });
         }
     }

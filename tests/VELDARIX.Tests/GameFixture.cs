@@ -115,13 +115,10 @@ namespace VELDARIX.Tests
 
         /// <summary>
         /// Joins pads 0.. as players 0.. with the given characters, as the shell leaves them, and
-        /// starts the level. Lightning read from an earlier level stays for later ones, so it is
-        /// cleared first, as a freshly started game has it.
+        /// starts the level.
         /// </summary>
         public static Level StartLevel(string level, params Common.PlayerTypes[] characters)
         {
-            Common.FallingHazardDefs.Clear();
-            Common.FallingHazardSpawnTime = -1;
             Common.PhysToPlayer.Clear();
             Common.PlayerToCharacter.Clear();
             for (int i = 0; i < characters.Length; i++)

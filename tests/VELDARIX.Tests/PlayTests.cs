@@ -2,8 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Engine;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
 using static VELDARIX.Tests.GameFixture;
@@ -118,8 +122,35 @@ namespace VELDARIX.Tests
                 Play(0.2f);
                 Assert.False(player.Sprite.Flipped);
                 Assert.True(player.Physics.Velocity.X < 0);
+
+                // A D-pad direction held on a connected pad moves the player while its thumbstick rests.
+                int pad = SDL_JoystickAttachVirtual(1, 6, 15, 0);   // a game controller: 6 axes, 15 buttons
+                IntPtr joystick = SDL_JoystickOpen(pad);
+                typeof(GamePad).GetMethod("AddDevice", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { pad });
+                try
+                {
+                    SDL_JoystickSetVirtualButton(joystick, 14, 1);    // D-pad right
+                    SDL_JoystickUpdate();
+                    Run(0.3f);
+                    Assert.True(player.Physics.Velocity.X > 0);
+                }
+                finally
+                {
+                    typeof(GamePad).GetMethod("RemoveDevice", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { SDL_JoystickInstanceID(joystick) });
+                    SDL_JoystickClose(joystick);
+                    SDL_JoystickDetachVirtual(pad);
+                }
             });
         }
+
+        const string SDL = "libSDL2-2.0.so.0";
+        [DllImport(SDL)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport(SDL)] static extern int SDL_JoystickDetachVirtual(int device_index);
+        [DllImport(SDL)] static extern IntPtr SDL_JoystickOpen(int device_index);
+        [DllImport(SDL)] static extern void SDL_JoystickClose(IntPtr joystick);
+        [DllImport(SDL)] static extern int SDL_JoystickInstanceID(IntPtr joystick);
+        [DllImport(SDL)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport(SDL)] static extern void SDL_JoystickUpdate();
 
         [Fact]
         public void Spawners_make_monsters_on_their_timer_round_robin_with_the_spawn_animation()
@@ -241,6 +272,8 @@ namespace VELDARIX.Tests
                 SetElapsed(level, 200);
                 Assert.True(PlayUntil(() => Field<float>(spawner, "<SpawnTime>k__BackingField") < initial, initial + 0.5f));
                 Assert.Equal(initial - Common.GetLightningSpawnIncrease(level.ElapsedTime), Field<float>(spawner, "<SpawnTime>k__BackingField"), 1);
+
+                Assert.Empty(Spawners(StartLevel("razzle", Common.PlayerTypes.Lucky)).OfType<FallingHazardSpawner>());   // razzle has no lightning
             });
         }
 
@@ -266,6 +299,13 @@ namespace VELDARIX.Tests
                 Play(0.1f);
                 Assert.Equal("Wizard!", Notice(level));
                 Assert.Equal("sudden_death", MediaPlayer.Queue.ActiveSong.Name);
+
+                player.HP = 500;                            // the HP bar crops its texture to its own width
+                Play(2);
+                var bar = Field<IDictionary>(HudOf(level), "_hpBars")[player];
+                var source = Field<Rectangle>(bar, "_source");
+                Assert.Equal(Field<Rectangle>(bar, "_dest").Width, source.Width);
+                Assert.InRange(source.Right, Field<Texture2D>(bar, "_tex").Width - 1, Field<Texture2D>(bar, "_tex").Width);
 
                 player.HP = 10;
                 player.TakeDamage(50);
@@ -344,6 +384,18 @@ namespace VELDARIX.Tests
                 Assert.True(PlayUntil(() => top.Stunned && bottom.Stunned, 1.5f));
                 Assert.True(top.Physics.Velocity.X < 0);
                 Assert.True(bottom.Physics.Velocity.X > 0);
+
+                // A lethal hit leaves the death animation: no stun, no recovery; while others play on, the death particles fade.
+                var victim = level.PlayerList[2];
+                victim.HP = 10;
+                SpawnMonster(level, new Vector2(victim.Position.X - 1.5f, 1.45f), 1);
+                Assert.True(PlayUntil(() => victim.Dead, 2));
+                Assert.Same(victim.Animations[PlayerAnimation.pa_Death], victim.Sprite.Texture);
+                Assert.False(victim.Stunned);
+                Assert.False(victim.Recovering);
+                Play(0.3f);
+                var particles = Field<List<Particle>>(Field<IList>(level, "_emitters").OfType<Effects.DeathEffectEmitter>().Single(), "_particles");
+                Assert.True(particles.Min(p => Field<float>(p, "<Alpha>k__BackingField")) < 0.15f);
             });
         }
     }

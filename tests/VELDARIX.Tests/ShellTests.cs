@@ -94,6 +94,42 @@ namespace VELDARIX.Tests
             });
         }
 
+        [Fact]
+        public void Character_select_unpicks_the_right_pointer_forgets_players_who_left_and_ignores_a_pad_with_no_free_slot()
+        {
+            _game.Do(() =>
+            {
+                Common.PhysToPlayer.Clear();
+                Common.PhysToPlayer[0] = 0;
+                Shell("characterselect");
+                var pointers = Field<System.Collections.IList>(Globals.ScreenManager.FocusScreen, "_pointers");
+
+                Press(ButtonEventID.btn_A, 1);              // pad 1 joins as player 2
+                Press(ButtonEventID.btn_A, 2);              // pad 2 joins as player 3
+                Press(ButtonEventID.btn_Right, 1);
+                Press(ButtonEventID.btn_B, 1);              // player 2 leaves over Puddles
+                Press(ButtonEventID.btn_Right, 2);
+                Press(ButtonEventID.btn_A, 2);              // player 3 picks Puddles
+                Press(ButtonEventID.btn_A, 0);              // player 1 picks Razzle
+                Assert.Equal("Ready", SelectState);
+                Press(ButtonEventID.btn_B, 0);              // back to picking unpicks player 3, not the pointer player 2 left
+                Assert.False(Field<bool>(pointers[1], "_enabled"));
+                Assert.True(Field<bool>(pointers[2], "_enabled"));
+                Assert.False(Field<bool>(pointers[2], "<IsSelected>k__BackingField"));
+
+                Press(ButtonEventID.btn_B, 2);              // player 3 leaves too
+                Press(ButtonEventID.btn_A, 0);
+                Assert.Equal("Ready", SelectState);
+                Assert.Equal(new[] { 0 }, Common.PlayerToCharacter.Keys);
+
+                Common.PhysToPlayer.Clear();                // no pad is player 1: pads 0 to 2 take players 2 to 4
+                Shell("characterselect");
+                for (int pad = 0; pad < 4; pad++)
+                    Press(ButtonEventID.btn_A, pad);
+                Assert.Equal(-1, Common.PhysToPlayer[3]);
+            });
+        }
+
         static bool Near(Color c, int r, int g, int b) { return System.Math.Abs(c.R - r) < 12 && System.Math.Abs(c.G - g) < 12 && System.Math.Abs(c.B - b) < 12; }
 
         [Fact]

@@ -42,6 +42,7 @@ namespace VELDARIX.Effects
             scaleKeys.Add( new FloatKey( 0.0f, 1000 ) );
 
             _alphaAnimation = new FloatLERPAnimation( scaleKeys, false );
+            _alphaAnimation.Start();
         }
 
         public override void Update( GameTime time )
