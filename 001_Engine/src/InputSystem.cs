@@ -104,8 +104,8 @@ namespace Engine
             _menuEventMapping.Add(ButtonEventID.btn_Right, MenuEventID.me_MenuRight);
 
             // Index i matches PlayerIndex i; the keyboard shares slot 0 with the first gamepad.
-            _inputStates = new InputState[4]; // 4 controllers
-            for (int i = 0; i < 4; i++)
+            _inputStates = new InputState[Constants.NumControllers];
+            for (int i = 0; i < Constants.NumControllers; i++)
             {
                 _inputStates[i] = new InputState();
             }
@@ -160,7 +160,7 @@ namespace Engine
                 else if (wasReleased(curKeyboardState, _prevKeyboardState, k))
                     sendReleasedEvent(0, k);
             }
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < Constants.NumControllers; i++)
             {
                 GamePadState curGamepadState = GamePad.GetState((PlayerIndex)i);
                 // A disconnected pad is skipped, so its button states stay at their last values

@@ -274,7 +274,7 @@ namespace Engine
             }
 			// 70 pixels per physics unit; the y range of the projection is negated so the view
 			// matches the debug draw's up-positive convention.
-			const float unitsToPixels = 70;
+			const float unitsToPixels = Constants.PixelsPerMeter;
                         				
             Viewport view = Globals.Graphics.GraphicsDevice.Viewport;            
 				

@@ -111,11 +111,10 @@ namespace VELDARIX
 
             // Converts sprite pixels to physics metres. For example, a 140x35 px texture gives a 2
             // x 0.5 m box.
-            const int PIXELS_IN_METER = 70;
             Rectangle src_rect = Sprite.Texture.GetSourceRect();
             Physics = Globals.Physics.createRectangleComponent(
-                    src_rect.Width / (float)PIXELS_IN_METER,
-                    src_rect.Height / (float)PIXELS_IN_METER,
+                    src_rect.Width / Engine.Constants.PixelsPerMeter,
+                    src_rect.Height / Engine.Constants.PixelsPerMeter,
                     new Vector2(0, 0), 0.1f, true);
             Physics.Groups = ColFlags.cf_Monsters;
             Physics.Entity = this;

@@ -558,7 +558,7 @@ namespace VELDARIX
         public void Draw(SpriteBatch batcher)
         {
             _backgroundSprite.Draw(batcher, 
-                new Vector2(640, 360) / 70.0f);
+                new Vector2(640, 360) / Engine.Constants.PixelsPerMeter);
 
             foreach (Platform platform in _platforms)
             {

@@ -95,11 +95,11 @@ namespace VELDARIX
                             // File sizes are divided by 70 to scale pixels to physics units, e.g.
                             // tile_width 140 gives 2.0; the same factor is used for monster
                             // bodies.
-                            TileWidth = Utility.ConvertDouble(inString.Split(' ')[1]) / 70;
+                            TileWidth = Utility.ConvertDouble(inString.Split(' ')[1]) / Engine.Constants.PixelsPerMeter;
                         }
                         else if (inString.StartsWith("tile_height")) // find the height of a tile
                         {
-                            TileHeight = Utility.ConvertDouble(inString.Split(' ')[1]) / 70;
+                            TileHeight = Utility.ConvertDouble(inString.Split(' ')[1]) / Engine.Constants.PixelsPerMeter;
                         }
                         else if (inString.StartsWith("tile_img")) // the image file to use for the level tiles
                         {
@@ -111,7 +111,7 @@ namespace VELDARIX
                         }
                         else if (inString.StartsWith("vertical_spacing")) // vertical spacing between platforms
                         {
-                            VerticalSpacing = Utility.ConvertDouble(inString.Split(' ')[1]) / 70;
+                            VerticalSpacing = Utility.ConvertDouble(inString.Split(' ')[1]) / Engine.Constants.PixelsPerMeter;
                         }
                         else if (inString.StartsWith("spawn_time")) // frequency to spawn enemies
                         {

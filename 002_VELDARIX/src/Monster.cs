@@ -299,7 +299,7 @@ namespace VELDARIX
             Power = power;
 
             Rectangle r = Sprite.Texture.GetSourceRect();
-            Physics = Globals.Physics.createRectangleComponent(r.Width / 70f, r.Height / 70f, new Vector2(0.0f, 0.0f), 0.1f, true);
+            Physics = Globals.Physics.createRectangleComponent(r.Width / Engine.Constants.PixelsPerMeter, r.Height / Engine.Constants.PixelsPerMeter, new Vector2(0.0f, 0.0f), 0.1f, true);
             Physics.Groups = ColFlags.cf_Monsters;
             Physics.Entity = this;
             Physics.AddCollisionHandler(OnCollision);

@@ -50,7 +50,7 @@ namespace VELDARIX
 
             // Shifts the monster down by its pixel height / 1.3 converted by the 70 pixel-per-unit
             // factor, e.g. a height of 91 gives 1.0.
-            spawn_pos.Y += this.CurFac.GetMonsterBounds().Height / 1.3f / 70.0f;
+            spawn_pos.Y += this.CurFac.GetMonsterBounds().Height / 1.3f / Engine.Constants.PixelsPerMeter;
             monster.Position = spawn_pos;
             // Spawners right of 9.142858 send monsters left, the rest send them right.
             monster.Direction = Position.X > 9.142858f ? -1 : 1;

@@ -299,11 +299,11 @@ namespace VELDARIX
                         {
                             // Width and height are divided by 70, the same factor used to turn
                             // pixel sizes into physics units elsewhere.
-                            Constants.PlayerHeight = Utility.ConvertDouble(line.Split(reader_split)[1]) / 70.0f;
+                            Constants.PlayerHeight = Utility.ConvertDouble(line.Split(reader_split)[1]) / Engine.Constants.PixelsPerMeter;
                         }
                         else if (line.StartsWith("player_width"))
                         {
-                            Constants.PlayerWidth = Utility.ConvertDouble(line.Split(reader_split)[1]) / 70.0f;
+                            Constants.PlayerWidth = Utility.ConvertDouble(line.Split(reader_split)[1]) / Engine.Constants.PixelsPerMeter;
                         }
                         else if (line.StartsWith("player_accel"))
                         {
