@@ -238,7 +238,7 @@ namespace Engine
             List<InputComponent> localCopy = new List<InputComponent>(_components);
             foreach (InputComponent c in localCopy)
             {
-                ButtonEventID btn = (ButtonEventID)(_keyboardMapping[key]);
+                ButtonEventID btn = _keyboardMapping[key];
                 c.onPressed(idx, btn);
             }
         }
@@ -248,7 +248,7 @@ namespace Engine
             List<InputComponent> localCopy = new List<InputComponent>(_components);
             foreach (InputComponent c in localCopy)
             {
-                ButtonEventID btn = (ButtonEventID)(_keyboardMapping[key]);
+                ButtonEventID btn = _keyboardMapping[key];
                 c.onReleased(idx, btn);
             }
         }
@@ -258,7 +258,7 @@ namespace Engine
             List<InputComponent> localCopy = new List<InputComponent>(_components);
             foreach (InputComponent c in localCopy)
             {
-                ButtonEventID btnid = (ButtonEventID)(_gamepadMapping[btn]);
+                ButtonEventID btnid = _gamepadMapping[btn];
                 c.onPressed(idx, btnid);
             }
         }

@@ -111,7 +111,7 @@ namespace Engine
             // frame, a 0.12 s step advances two frames and keeps 0.02 s.
             while (_timeOnCurFrame > SecondsPerFrame)
             {
-                _timeOnCurFrame -= (float)SecondsPerFrame;
+                _timeOnCurFrame -= SecondsPerFrame;
 
                 if (IsLooping)
                 {

@@ -369,7 +369,7 @@ namespace VELDARIX
                 // joins on a later press once a player has left.
                 Common.PhysToPlayer[idx] = this._firstOpenPlayer();
                 int pos = Common.PhysToPlayer[idx];
-                Pointer p = this._pointers.Find(x => x.player == pos); ;
+                Pointer p = this._pointers.Find(x => x.player == pos);
                 if (p != null)
                 {
                     p.Enabled = true;

@@ -34,7 +34,7 @@ namespace VELDARIX
 
             // The X position is random across the level width (Bounds.Z - Bounds.X); the Y
             // position is the spawner's.
-            hazard.Position = new Vector2((float)bounds.X + ((float)rand.NextDouble() * width), this.Position.Y);
+            hazard.Position = new Vector2(bounds.X + ((float)rand.NextDouble() * width), this.Position.Y);
 
             // aim for a player
             List<Player> players = Level.PlayerList.FindAll(x => !x.Dead);

@@ -20,7 +20,7 @@ namespace VELDARIX
             Position = pos;
             // Random direction times a random factor times 10 gives a speed of up to 10 units per
             // second.
-            Velocity = ParticleEmitterUtils.RandomVec2()*(float)ParticleEmitterUtils.RandomFloat()*10;
+            Velocity = ParticleEmitterUtils.RandomVec2()*ParticleEmitterUtils.RandomFloat()*10;
 
             _lifespan = 1.5f;
 

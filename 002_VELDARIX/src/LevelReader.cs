@@ -256,7 +256,7 @@ namespace VELDARIX
                     line = line.TrimStart(charsToStrip);
                     // More than one player selects the multi-player section; one player or fewer
                     // selects the single-player one.
-                    if (line.StartsWith(section_to_read[(Common.NumPlayers > 1) ? true : false]))
+                    if (line.StartsWith(section_to_read[Common.NumPlayers > 1]))
                     {
                         break;
                     }

@@ -19,7 +19,7 @@ namespace VELDARIX
         /// <summary>
         /// Direction 1 flips the sprite; direction is also the sign of the horizontal speed.
         /// </summary>
-        public int Direction { get { return _direction; } internal set { _direction = value; Sprite.Flipped = _direction==1 ? true : false; } }
+        public int Direction { get { return _direction; } internal set { _direction = value; Sprite.Flipped = _direction==1; } }
 
         public bool Alive { get; internal set; }
         public bool Stunned { get; internal set; }

@@ -64,8 +64,6 @@ namespace VELDARIX
             if (!Common.PhysToPlayer.Keys.Contains(idx))
                 return;
 
-            int p = Common.PhysToPlayer[idx];
-
             // A false result means the event moved the cursor or was not used, so only the hover
             // sound plays.
             if (!_cursor.onButtonEvent(btn))
