@@ -259,9 +259,9 @@ namespace VELDARIX
                     Common.PlayerTypes type = kvp.Key;
                     // Assumes every filled slot has a selected pointer on it. A null result would
                     // throw on the next line.
-                    Pointer idx = this._pointers.Find(x => x.HighlightedCharacter == type && x.IsSelected);
+                    Pointer pointer = this._pointers.Find(x => x.HighlightedCharacter == type && x.IsSelected);
 
-                    this._portrait_texs[type].Position = this._portraitPos[idx.player];
+                    this._portrait_texs[type].Position = this._portraitPos[pointer.player];
                     this._portrait_texs[type].IsVisible = true;
                     this._gray_texs[type].IsVisible = true;
                 }

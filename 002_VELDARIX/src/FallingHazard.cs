@@ -18,7 +18,7 @@ namespace VELDARIX
 
         protected float _speed;
         protected int _power;
-        #region IMonsterFactory Implementation
+        #region IEntityFactory Implementation
 
         public abstract T Create(Level level);
 

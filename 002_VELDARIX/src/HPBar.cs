@@ -17,7 +17,7 @@ namespace VELDARIX
         private float _curPercentWidth;
         private static float _springConstant = 5.0f;
 
-        private ColorLERPAnimation _floatAnim;
+        private ColorLERPAnimation _blinkAnimation;
 
         public HPBar( Texture2D tex, Vector2 pos )
         {
@@ -31,8 +31,8 @@ namespace VELDARIX
             colors.Add( new ColorKey( new Color( 255, 255, 255, 255 ), 0.5f ) );
             colors.Add( new ColorKey( new Color( 0, 0, 0, 255 ), 0.5f ) );
 
-            _floatAnim = new ColorLERPAnimation( colors, true );
-            _floatAnim.Start();
+            _blinkAnimation = new ColorLERPAnimation( colors, true );
+            _blinkAnimation.Start();
         }
 
         public void Update( float percent, GameTime time )
@@ -54,12 +54,12 @@ namespace VELDARIX
             _source.X = (int)((1.0f - _curPercentWidth) * _origWidth);
 
             if( percent < 0.3f )
-                _floatAnim.Update( time );
+                _blinkAnimation.Update( time );
         }
 
         public void Draw( SpriteBatch batcher )
         {
-            batcher.Draw( _tex, _dest, _source, _floatAnim.Color,
+            batcher.Draw( _tex, _dest, _source, _blinkAnimation.Color,
                             0.0f,   Vector2.Zero, SpriteEffects.FlipHorizontally,   0.0f );
         }
     }

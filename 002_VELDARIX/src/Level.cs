@@ -143,8 +143,8 @@ namespace VELDARIX
             float rightWallXPos = 16.96f;
             float topWallYPos = 8.03f;
 
-            _leftWall = Globals.Physics.createRectangleComponent(1, 20, new Vector2(rightWallXPos, 5.1f), Constants.GroundFriction, false);
-            _rightWall = Globals.Physics.createRectangleComponent(1, 20, new Vector2(leftWallXPos, 1.1f), Constants.GroundFriction, false);
+            _rightWall = Globals.Physics.createRectangleComponent(1, 20, new Vector2(rightWallXPos, 5.1f), Constants.GroundFriction, false);
+            _leftWall = Globals.Physics.createRectangleComponent(1, 20, new Vector2(leftWallXPos, 1.1f), Constants.GroundFriction, false);
             _ground = Globals.Physics.createRectangleComponent(20, 1, new Vector2(10, 0.5f), Constants.GroundFriction, false);
             _ceiling = Globals.Physics.createRectangleComponent(20, 1, new Vector2(10, topWallYPos), Constants.GroundFriction, false);
 
@@ -286,22 +286,22 @@ namespace VELDARIX
             // hazard factories
             List<IEntityFactory<FallingHazard>> hazard_facs = new List<IEntityFactory<FallingHazard>>();
 
-            SpriteTexture half_spawn_tex;
-            SpriteTexture half_death_tex;
+            SpriteTexture hazard_spawn_tex;
+            SpriteTexture hazard_death_tex;
 
             foreach (KeyValuePair<string, MonsterDef> kvp in Common.FallingHazardDefs)
             {
                 if (kvp.Key == "lightning")
                 {
                     // The same lightning texture is used for both the falling and the hit states.
-                    half_spawn_tex = new SpriteTexture(
+                    hazard_spawn_tex = new SpriteTexture(
                         Globals.Content.Load<Texture2D>(@"Textures\lightning"));
 
-                    half_death_tex = new SpriteTexture(
+                    hazard_death_tex = new SpriteTexture(
                         Globals.Content.Load<Texture2D>(@"Textures\lightning"));
 
-                    hazard_facs.Add(new FallingHazardFactory(half_spawn_tex, 
-                        half_death_tex, kvp.Value.speed, kvp.Value.power));
+                    hazard_facs.Add(new FallingHazardFactory(hazard_spawn_tex, 
+                        hazard_death_tex, kvp.Value.speed, kvp.Value.power));
                 }
             }
 
